@@ -39,8 +39,8 @@ namespace GarveVel.Core
         /// <summary>All preconditions of the prompt policy, evaluated at successful completion.</summary>
         public static bool ShouldPrompt(RatingState state, DateTime nowUtc)
         {
-            // Any status other than None ends prompting for good.
-            if (state.Status != RatingStatus.None) return false;
+            // Any status other than Open ends prompting for good.
+            if (state.Status != RatingStatus.Open) return false;
             if (state.PromptCount >= MaxPrompts) return false;
             if (state.SuccessCount < MinSuccesses) return false;
             // Without a first-success time no prompt is shown. Five successes on day one still
