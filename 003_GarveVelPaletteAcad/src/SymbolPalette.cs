@@ -71,7 +71,8 @@ namespace GarveVel.Palette.Acad
             Refill(_library, new[] { Strings.Get("allLibraries", locale) }.Concat(_packs.Select(p => p.Title(locale))), Math.Max(0, _library.SelectedIndex));
             _scaleLabel.Text = Strings.Get("scale", locale);
             _scale.ToolTip = Strings.Get("scaleHint", locale);
-            string typedScale = _scale.SelectedIndex < 0 ? _scale.Text : null;
+            // A scale typed into the box stays through the refill.
+            string typedScale = _scale.Items.Count > 0 && _scale.SelectedIndex < 0 ? _scale.Text : null;
             Refill(_scale, new[] { Strings.Get("scaleAuto", locale) }.Concat(SymbolScale.Presets), Math.Max(0, _scale.SelectedIndex));
             if (typedScale != null) _scale.Text = typedScale;
             _repeat.Content = Strings.Get("repeat", locale);
