@@ -64,7 +64,7 @@ namespace GarveVel.Tests
             Assert.Equal(SharedStrings.LicenseActivationFailed, noToken.Error);
         }
 
-        private static string UnusedLoopbackUrl()
+        internal static string UnusedLoopbackUrl()
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
@@ -73,7 +73,7 @@ namespace GarveVel.Tests
             return "http://127.0.0.1:" + port;
         }
 
-        private static LicensingService Service(ILicenseProvider provider, string folder) =>
+        internal static LicensingService Service(ILicenseProvider provider, string folder) =>
             new LicensingService(new[] { provider }, new LicenseCacheStore(folder), "GarveVel Tests", "garvevel-tests");
 
         [Fact]

@@ -3,7 +3,6 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
-using System.Net.Sockets;
 using System.Threading;
 using System.Threading.Tasks;
 using GarveVel.Core.Viewer;
@@ -24,19 +23,13 @@ namespace GarveVel.Tests
 
             public Site()
             {
-                var probe = new TcpListener(IPAddress.Loopback, 0);
-                probe.Start();
-                int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-                probe.Stop();
-                _listener = Website.Start(port);
-                Provider = new StripeProvider(new HttpClient(), $"http://127.0.0.1:{port}/api");
+                string url = LicensingTests.UnusedLoopbackUrl();
+                _listener = Website.Start(new Uri(url).Port);
+                Provider = new StripeProvider(new HttpClient(), url + "/api");
             }
 
             public void Dispose() => _listener.Close();
         }
-
-        private static LicensingService Service(ILicenseProvider provider, string folder) =>
-            new LicensingService(new[] { provider }, new LicenseCacheStore(folder), "GarveVel Tests", "garvevel-tests");
 
         private static LicenseCacheStore Cached(string folder, ILicenseProvider provider)
         {
@@ -50,7 +43,7 @@ namespace GarveVel.Tests
         {
             using var site = new Site();
             using var tmp = new TempFolder();
-            var result = await Service(site.Provider, tmp.Path).ActivateAsync("KEY-1", CancellationToken.None);
+            var result = await LicensingTests.Service(site.Provider, tmp.Path).ActivateAsync("KEY-1", CancellationToken.None);
             Assert.Equal((LicenseStatus.Expired, LicenseIssue.Rejected), (result.Status, result.Issue));
             Assert.Equal(Website.Refusal, result.Message);
             Assert.False(File.Exists(tmp.File("license.dat")));
@@ -62,7 +55,7 @@ namespace GarveVel.Tests
             using var site = new Site();
             using var tmp = new TempFolder();
             Cached(tmp.Path, site.Provider);
-            var result = await Service(site.Provider, tmp.Path).CheckAsync(CancellationToken.None);
+            var result = await LicensingTests.Service(site.Provider, tmp.Path).CheckAsync(CancellationToken.None);
             Assert.Equal((LicenseStatus.Expired, LicenseIssue.Rejected), (result.Status, result.Issue));
             Assert.Equal(Website.Refusal, result.Message);
         }
@@ -73,7 +66,7 @@ namespace GarveVel.Tests
             using var site = new Site();
             using var tmp = new TempFolder();
             var store = Cached(tmp.Path, site.Provider);
-            var ex = await Assert.ThrowsAsync<InvalidOperationException>(() => Service(site.Provider, tmp.Path).DeactivateAsync(CancellationToken.None));
+            var ex = await Assert.ThrowsAsync<InvalidOperationException>(() => LicensingTests.Service(site.Provider, tmp.Path).DeactivateAsync(CancellationToken.None));
             Assert.Equal(Website.Refusal, ex.Message);
             Assert.Equal(LicenseCacheState.Loaded, store.Load(out _));
         }
