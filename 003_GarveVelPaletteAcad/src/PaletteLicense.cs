@@ -14,7 +14,7 @@ namespace GarveVel.Palette.Acad
     {
         private static readonly LicensingService Service = new LicensingService(
             new ILicenseProvider[] { new StripeProvider(new HttpClient()) },
-            LicenseCacheStore.ForProduct("Palette"), "GarveVel Symbols", "palette");
+            LicenseCacheStore.ForProduct(PaletteApp.Product), "GarveVel Symbols", "palette");
 
         private static volatile bool _licensed;
 

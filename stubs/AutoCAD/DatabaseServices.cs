@@ -83,7 +83,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public ObjectId this[string name] =>
             _records.First(r => string.Equals(r.Name, name, StringComparison.OrdinalIgnoreCase)).ObjectId;
 
-        public ObjectId Add(BlockTableRecord record)
+        internal ObjectId Add(BlockTableRecord record)
         {
             record.ObjectId = new ObjectId(record);
             _records.Add(record);
@@ -137,14 +137,11 @@ namespace Autodesk.AutoCAD.DatabaseServices
 
         public string TextString { get; set; } = "";
 
-        public bool Invisible { get; set; }
-
-        /// <summary>Takes the tag, text and visibility of the definition; the stand-in keeps no geometry.</summary>
+        /// <summary>Takes the tag and text of the definition; the stand-in keeps no geometry.</summary>
         public void SetAttributeFromBlock(AttributeDefinition definition, Matrix3d blockTransform)
         {
             Tag = definition.Tag;
             TextString = definition.TextString;
-            Invisible = definition.Invisible;
         }
 
         public void AdjustAlignment(Database database)
@@ -173,10 +170,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public BlockReference(Point3d position, ObjectId blockTableRecord)
         {
             Position = position;
-            BlockTableRecord = blockTableRecord;
         }
-
-        public ObjectId BlockTableRecord { get; }
 
         public Point3d Position { get; set; }
 

@@ -84,10 +84,7 @@ namespace Autodesk.AutoCAD.EditorInput
     {
         protected EntityJig(Entity entity)
         {
-            Entity = entity;
         }
-
-        protected Entity Entity { get; }
     }
 
     public sealed class Editor
