@@ -41,6 +41,9 @@ namespace GarveVel.Palette
         /// Falls back to the pack id when no title exists for the locale or for English.
         /// </summary>
         public string Title(string locale) => Locales.Pick(Titles, locale, Id);
+
+        // The serializer runs no constructor, so the initializers' defaults are applied here.
+        [OnDeserializing] private void Defaults(StreamingContext context) => GetType().GetConstructor(Type.EmptyTypes).Invoke(this, null);
     }
 
     [DataContract]
@@ -49,6 +52,9 @@ namespace GarveVel.Palette
         [DataMember(Name = "name")] public string Name { get; set; } = "";
         [DataMember(Name = "names")] public Dictionary<string, string> Names { get; set; } = new Dictionary<string, string>();
         public string Display(string locale) => Locales.Pick(Names, locale, Name);
+
+        // The serializer runs no constructor, so the initializers' defaults are applied here.
+        [OnDeserializing] private void Defaults(StreamingContext context) => GetType().GetConstructor(Type.EmptyTypes).Invoke(this, null);
     }
 
     [DataContract]
@@ -72,6 +78,9 @@ namespace GarveVel.Palette
 
         /// <summary>The entitlement a symbol needs, or "" when it is free.</summary>
         public string RequiredEntitlement => !Free && Owner != null ? Owner.Entitlement : "";
+
+        // The serializer runs no constructor, so the initializers' defaults are applied here.
+        [OnDeserializing] private void Defaults(StreamingContext context) => GetType().GetConstructor(Type.EmptyTypes).Invoke(this, null);
     }
 
     /// <summary>

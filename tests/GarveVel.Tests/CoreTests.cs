@@ -2,6 +2,8 @@ using System;
 using System.Diagnostics;
 using System.Globalization;
 using System.IO;
+using System.Threading;
+using System.Threading.Tasks;
 using GarveVel.Core;
 using Xunit;
 
@@ -45,6 +47,14 @@ namespace GarveVel.Tests
             var declined = Successes(5, T0);
             declined.Status = RatingStatus.Declined;
             Assert.False(RatingPromptPolicy.ShouldPrompt(declined, T0.AddDays(10)));
+        }
+
+        [Fact]
+        public async Task Rating_send_answers_false_when_cancelled()
+        {
+            using var cancelled = new CancellationTokenSource();
+            cancelled.Cancel();
+            Assert.False(await RatingClient.SubmitAsync("example", Successes(5, T0), "1.0", "free", "en", cancelled.Token));
         }
 
         [Fact]

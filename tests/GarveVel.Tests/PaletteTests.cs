@@ -32,14 +32,22 @@ namespace GarveVel.Tests
             WritePack(b.Path, "beam", PackJson("beam", "1", "Electrical"));
             WritePack(a.Path, "nodwg", PackJson("nodwg", "1", "Air"), withDwg: false);
             WritePack(a.Path, "broken", "{ not json");
+            WritePack(a.Path, "minimal", "{\"id\":\"min\",\"dwg\":\"blocks.dwg\",\"symbols\":[{\"block\":\"M1\",\"name\":\"Motor\"}]}");
+            WritePack(a.Path, "no-dwg-field", "{\"id\":\"nodwgfield\"}");
+            WritePack(a.Path, "no-id", "{\"dwg\":\"blocks.dwg\"}");
 
             List<Pack> packs = PackStore.Discover(new[] { a.Path, b.Path, Path.Combine(a.Path, "absent") });
 
-            Assert.Equal(new[] { "air", "beam", "ELEC" }, packs.Select(p => p.Id));
-            Pack elec = packs[2];
+            Assert.Equal(new[] { "min", "air", "beam", "ELEC" }, packs.Select(p => p.Id));
+            Pack elec = packs[3];
             Assert.Equal("1.10", elec.Version);
             Assert.Equal(Path.Combine(b.Path, "elec-new"), elec.Folder);
             Assert.Same(elec, elec.Symbols.Single().Owner);
+
+            Pack min = packs[0];
+            Assert.Equal(("0", 90, "drawing", ""), (min.Version, min.RotateStep, min.ScaleMode, min.Entitlement));
+            Assert.Empty(min.Groups);
+            Assert.Equal(min.Symbols, SymbolSearch.Find(min.Symbols, "motor", "en"));
         }
 
         private static PackSymbol Symbol(string block, string name, string packId = "p") =>
