@@ -11,6 +11,10 @@ using GarveVel.Core;
 using GarveVel.Licensing;
 using Xunit;
 
+// Mono makes the user's data protection key on its first use; two tests making it at once can
+// leave a saved cache unreadable, so the tests run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace GarveVel.Tests
 {
     public class LicensingTests
