@@ -41,7 +41,7 @@ namespace GarveVel.Palette
         /// </summary>
         public static string KeyOf(PackSymbol s) => s.Owner?.Id + "|" + s.Block;
 
-        public bool Contains(PackSymbol s) => _keys.Contains(KeyOf(s));
+        public bool Contains(PackSymbol s) => _keys.Contains(KeyOf(s), StringComparer.OrdinalIgnoreCase);
 
         /// <summary>
         /// Moves the symbol to the front, with no duplicates, and trims the list to max. Every
@@ -50,7 +50,7 @@ namespace GarveVel.Palette
         public void Touch(PackSymbol s)
         {
             string key = KeyOf(s);
-            _keys.Remove(key);
+            _keys.RemoveAll(k => k.Equals(key, StringComparison.OrdinalIgnoreCase));
             _keys.Insert(0, key);
             if (_keys.Count > _max) _keys.RemoveRange(_max, _keys.Count - _max);
             Save();
@@ -64,7 +64,7 @@ namespace GarveVel.Palette
         public void Toggle(PackSymbol s)
         {
             string key = KeyOf(s);
-            if (!_keys.Remove(key)) _keys.Add(key);
+            if (_keys.RemoveAll(k => k.Equals(key, StringComparison.OrdinalIgnoreCase)) == 0) _keys.Add(key);
             Save();
         }
 

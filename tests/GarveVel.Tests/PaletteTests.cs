@@ -35,6 +35,7 @@ namespace GarveVel.Tests
             WritePack(a.Path, "minimal", "{\"id\":\"min\",\"dwg\":\"blocks.dwg\",\"symbols\":[{\"block\":\"M1\",\"name\":\"Motor\"}]}");
             WritePack(a.Path, "no-dwg-field", "{\"id\":\"nodwgfield\"}");
             WritePack(a.Path, "no-id", "{\"dwg\":\"blocks.dwg\"}");
+            WritePack(b.Path, "min-copy", "{\"id\":\"MIN\",\"version\":\"0\",\"dwg\":\"blocks.dwg\",\"symbols\":[]}");
 
             List<Pack> packs = PackStore.Discover(new[] { a.Path, b.Path, Path.Combine(a.Path, "absent") });
 
@@ -45,6 +46,7 @@ namespace GarveVel.Tests
             Assert.Same(elec, elec.Symbols.Single().Owner);
 
             Pack min = packs[0];
+            Assert.Equal(Path.Combine(a.Path, "minimal"), min.Folder);
             Assert.Equal(("0", 90, "drawing", ""), (min.Version, min.RotateStep, min.ScaleMode, min.Entitlement));
             Assert.Empty(min.Groups);
             Assert.Equal(min.Symbols, SymbolSearch.Find(min.Symbols, "motor", "en"));
