@@ -348,9 +348,9 @@ namespace GarveVel.Palette.Acad
 
     /// <summary>
     /// Rubber-band jig: drag the symbol around, take the Rotate keyword (or
-    /// just Enter) to turn it by one step. Coordinates are jigged in the
-    /// current UCS and transformed to WCS on every move, so placement and
-    /// rotation follow the construction plane.
+    /// just Enter) to turn it by one step. The jig's points come in WCS;
+    /// normal and rotation are taken from the current UCS on every move, so
+    /// the symbol follows the construction plane.
     /// </summary>
     internal sealed class SymbolJig : EntityJig
     {
@@ -422,12 +422,12 @@ namespace GarveVel.Palette.Acad
             return true;
         }
 
-        /// <summary>Set position, normal and rotation from UCS coordinates.</summary>
+        /// <summary>Set position from a WCS point, and normal and rotation from the UCS.</summary>
         public static void ApplyTo(BlockReference br,
             List<KeyValuePair<AttributeReference, AttributeDefinition>> atts,
-            Point3d posUcs, int quarter, Matrix3d ucs, double stepRad)
+            Point3d posWcs, int quarter, Matrix3d ucs, double stepRad)
         {
-            br.Position = posUcs.TransformBy(ucs);
+            br.Position = posWcs;
             // The block's normal follows the UCS Z axis, so the symbol lies in the current
             // construction plane.
             br.Normal = Vector3d.ZAxis.TransformBy(ucs);

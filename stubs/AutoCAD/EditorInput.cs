@@ -65,8 +65,16 @@ namespace Autodesk.AutoCAD.EditorInput
 
     public sealed class JigPrompts
     {
+        private readonly Matrix3d _ucs;
+
+        internal JigPrompts(Matrix3d ucs)
+        {
+            _ucs = ucs;
+        }
+
+        /// <summary>The origin of the UCS, in world coordinates as AutoCAD gives a jig's points.</summary>
         public PromptPointResult AcquirePoint(JigPromptPointOptions options) =>
-            new PromptPointResult(PromptStatus.OK, Point3d.Origin);
+            new PromptPointResult(PromptStatus.OK, Point3d.Origin.TransformBy(_ucs));
     }
 
     public abstract class Jig
@@ -95,7 +103,7 @@ namespace Autodesk.AutoCAD.EditorInput
 
         public PromptResult Drag(Jig jig)
         {
-            if (jig.Sample(new JigPrompts()) == SamplerStatus.Cancel) return new PromptResult(PromptStatus.Cancel);
+            if (jig.Sample(new JigPrompts(CurrentUserCoordinateSystem)) == SamplerStatus.Cancel) return new PromptResult(PromptStatus.Cancel);
             jig.Apply();
             return new PromptResult(PromptStatus.OK);
         }

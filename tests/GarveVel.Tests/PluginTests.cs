@@ -1,6 +1,10 @@
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using Autodesk.AutoCAD.ApplicationServices.Core;
 using Autodesk.AutoCAD.DatabaseServices;
+using Autodesk.AutoCAD.EditorInput;
+using Autodesk.AutoCAD.Geometry;
 using GarveVel.Palette;
 using GarveVel.Palette.Acad;
 using Xunit;
@@ -41,6 +45,18 @@ namespace GarveVel.Tests
                 Assert.Equal(3, block.Count());
             }
             Assert.True(source.EnsureBlock(drawing, Symbol("MISSING")).IsNull);
+        }
+
+        [Fact]
+        public void A3_the_jig_puts_the_symbol_at_the_picked_point_of_a_moved_UCS()
+        {
+            Editor editor = Application.DocumentManager.MdiActiveDocument.Editor;
+            editor.CurrentUserCoordinateSystem = new Matrix3d(new double[] { 1, 0, 0, 100, 0, 1, 0, 50, 0, 0, 1, 0, 0, 0, 0, 1 });
+            var bref = new BlockReference(Point3d.Origin, ObjectId.Null);
+            var jig = new SymbolJig(bref, new List<KeyValuePair<AttributeReference, AttributeDefinition>>(),
+                editor.CurrentUserCoordinateSystem, "Point", "Rotate", 0, 90);
+            Assert.Equal(PromptStatus.OK, editor.Drag(jig).Status);
+            Assert.Equal((100.0, 50.0, 0.0), (bref.Position.X, bref.Position.Y, bref.Position.Z));
         }
 
         [Fact]
