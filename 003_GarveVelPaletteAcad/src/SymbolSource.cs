@@ -29,10 +29,19 @@ namespace GarveVel.Palette.Acad
             if (_dbs.TryGetValue(pack.Id, out Database keep)) return keep;
             // Opened without a document, so reading pack blocks needs no drawing window.
             keep = new Database(false, true);
-            keep.ReadDwgFile(Path.Combine(pack.Folder, pack.Dwg), FileOpenMode.OpenForReadAndReadShare, true, "");
-            // Fully loads the file and releases the file handle, so the pack file stays free while
-            // the database is cached.
-            keep.CloseInput(true);
+            try
+            {
+                keep.ReadDwgFile(Path.Combine(pack.Folder, pack.Dwg), FileOpenMode.OpenForReadAndReadShare, true, "");
+                // Fully loads the file and releases the file handle, so the pack file stays free
+                // while the database is cached.
+                keep.CloseInput(true);
+            }
+            catch (Exception)
+            {
+                // A drawing that cannot be read is not cached, so it is closed here.
+                keep.Dispose();
+                throw;
+            }
             _dbs[pack.Id] = keep;
             return keep;
         }
