@@ -58,15 +58,15 @@ namespace GarveVel.Palette.Acad
             if (doc == null) return;
             string locale = PaletteApp.Locale;
             Editor ed = doc.Editor;
-            // Counts rotation steps, not strictly quarters; PlaceOne writes the jig's final step
+            // Counts rotation steps; PlaceOne writes the jig's final step
             // back so the next repeat starts at the same angle.
-            int quarter = 0; // the rotation carries over to the next placement
+            int step = 0; // the rotation carries over to the next placement
 
             try
             {
                 // Repeats until a placement is cancelled, refused or fails, or after one placement
                 // when Repeat is off.
-                do { } while (PlaceOne(doc, request, locale, ref quarter) && request.Repeat);
+                do { } while (PlaceOne(doc, request, locale, ref step) && request.Repeat);
             }
             catch (System.Exception e)
             {
@@ -74,7 +74,7 @@ namespace GarveVel.Palette.Acad
             }
         }
 
-        private static bool PlaceOne(Document doc, PlacementRequest req, string locale, ref int quarter)
+        private static bool PlaceOne(Document doc, PlacementRequest req, string locale, ref int step)
         {
             Database db = doc.Database;
             PackSymbol sym = req.Symbol;
@@ -163,7 +163,7 @@ namespace GarveVel.Palette.Acad
 
                 Editor ed = doc.Editor;
                 var jig = new SymbolJig(bref, copies, ed.CurrentUserCoordinateSystem,
-                    Strings.Get("pointPrompt", locale), Strings.Get("rotateKeyword", locale), quarter,
+                    Strings.Get("pointPrompt", locale), Strings.Get("rotateKeyword", locale), step,
                     Math.Max(1, sym.Owner.RotateStep));
                 PromptResult pr;
                 // A keyword or empty answer only turns the symbol, so dragging goes on until a
@@ -171,14 +171,14 @@ namespace GarveVel.Palette.Acad
                 do { pr = ed.Drag(jig); }
                 while (pr.Status == PromptStatus.Keyword || pr.Status == PromptStatus.None);
                 // Kept even on cancel, so the rotation still carries over.
-                quarter = jig.Quarter;
+                step = jig.Step;
 
                 // Aborting discards the reference and its attributes appended above; cancelling
                 // ends the repeat loop.
                 if (pr.Status != PromptStatus.OK) { tr.Abort(); return false; }
                 // The angle here must match the jig's step size, so the same at-least-1 guard is
                 // applied to RotateStep.
-                SymbolJig.ApplyTo(bref, copies, jig.Position, jig.Quarter,
+                SymbolJig.ApplyTo(bref, copies, jig.Position, jig.Step,
                     ed.CurrentUserCoordinateSystem,
                     Math.Max(1, sym.Owner.RotateStep) * Math.PI / 180.0);
 
@@ -361,8 +361,8 @@ namespace GarveVel.Palette.Acad
         private readonly string _rotateWord;
         private Point3d _pos;
         private readonly double _stepRad;
-        private readonly int _steps;
-        private int _quarter;
+        private readonly int _stepsPerTurn;
+        private int _step;
 
         /// <summary>
         /// The rotation starts at the given step count; a step is the
@@ -370,7 +370,7 @@ namespace GarveVel.Palette.Acad
         /// </summary>
         public SymbolJig(BlockReference br,
             List<KeyValuePair<AttributeReference, AttributeDefinition>> atts,
-            Matrix3d ucs, string prompt, string rotateWord, int initialQuarter,
+            Matrix3d ucs, string prompt, string rotateWord, int initialStep,
             int stepDegrees)
             : base(br)
         {
@@ -378,13 +378,13 @@ namespace GarveVel.Palette.Acad
             _stepRad = stepDegrees * Math.PI / 180.0;
             // Example: a 90 degree step gives 4 positions; a step that does not divide 360 gives a
             // truncated count, so the last step up to a full turn is smaller.
-            _steps = 360 / stepDegrees;
+            _stepsPerTurn = 360 / stepDegrees;
             // The modulo keeps a count carried from a symbol with finer steps inside this symbol's
             // range.
-            _quarter = initialQuarter % _steps;
+            _step = initialStep % _stepsPerTurn;
         }
 
-        public int Quarter { get { return _quarter; } }
+        public int Step { get { return _step; } }
 
         protected override SamplerStatus Sampler(JigPrompts prompts)
         {
@@ -402,7 +402,7 @@ namespace GarveVel.Palette.Acad
             {
                 case PromptStatus.Keyword:
                 case PromptStatus.None:   // an empty answer turns it as well
-                    _quarter = (_quarter + 1) % _steps;
+                    _step = (_step + 1) % _stepsPerTurn;
                     return SamplerStatus.OK;
 
                 case PromptStatus.OK:
@@ -418,14 +418,14 @@ namespace GarveVel.Palette.Acad
 
         protected override bool Update()
         {
-            ApplyTo(_br, _atts, _pos, _quarter, _ucs, _stepRad);
+            ApplyTo(_br, _atts, _pos, _step, _ucs, _stepRad);
             return true;
         }
 
         /// <summary>Set position from a WCS point, and normal and rotation from the UCS.</summary>
         public static void ApplyTo(BlockReference br,
             List<KeyValuePair<AttributeReference, AttributeDefinition>> atts,
-            Point3d posWcs, int quarter, Matrix3d ucs, double stepRad)
+            Point3d posWcs, int step, Matrix3d ucs, double stepRad)
         {
             br.Position = posWcs;
             // The block's normal follows the UCS Z axis, so the symbol lies in the current
@@ -434,8 +434,8 @@ namespace GarveVel.Palette.Acad
             Vector3d wcsXAxis = Vector3d.XAxis.TransformBy(ucs);
             // The UCS X axis angle measured in the block's own plane; rotation steps are added on
             // top of it.
-            double uW = wcsXAxis.AngleOnPlane(new Plane(Point3d.Origin, br.Normal));
-            br.Rotation = uW + quarter * stepRad;
+            double ucsAngle = wcsXAxis.AngleOnPlane(new Plane(Point3d.Origin, br.Normal));
+            br.Rotation = ucsAngle + step * stepRad;
 
             // re-place the attributes from their definitions
             foreach (var pair in atts)
