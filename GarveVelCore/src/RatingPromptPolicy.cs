@@ -7,9 +7,9 @@ namespace GarveVel.Core
     /// </summary>
     public static class RatingPromptPolicy
     {
-        // C_min: successes before the first prompt
+        // Successes before the first prompt
         public const int MinSuccesses = 5;
-        // D_min: days since the first success before the first prompt
+        // Days since the first success before the first prompt
         public const int MinDaysSinceFirstSuccess = 3;
         // Lifetime cap on prompts of any kind
         public const int MaxPrompts = 3;
