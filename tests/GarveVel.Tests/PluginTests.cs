@@ -15,7 +15,7 @@ namespace GarveVel.Tests
     public class PluginTests
     {
         [Fact]
-        public void A3_SymbolSource_reads_attributes_and_clones_a_block_once()
+        public void SymbolSource_reads_attributes_and_clones_a_block_once()
         {
             using var tmp = new TempFolder();
             File.WriteAllText(tmp.File("blocks.dwg"), @"{
@@ -48,7 +48,7 @@ namespace GarveVel.Tests
         }
 
         [Fact]
-        public void A3_the_jig_puts_the_symbol_at_the_picked_point_of_a_moved_UCS()
+        public void The_jig_puts_the_symbol_at_the_picked_point_of_a_moved_UCS()
         {
             Editor editor = Application.DocumentManager.MdiActiveDocument.Editor;
             editor.CurrentUserCoordinateSystem = new Matrix3d(new double[] { 1, 0, 0, 100, 0, 1, 0, 50, 0, 0, 1, 0, 0, 0, 0, 1 });
@@ -60,7 +60,7 @@ namespace GarveVel.Tests
         }
 
         [Fact]
-        public void A4_only_free_symbols_are_unlocked_while_nothing_was_activated()
+        public void Only_free_symbols_are_unlocked_while_nothing_was_activated()
         {
             Assert.True(PaletteLicense.IsUnlocked(""));
             Assert.False(PaletteLicense.IsUnlocked("sample-pro"));

@@ -39,7 +39,7 @@ namespace GarveVel.Tests
         }
 
         [Fact]
-        public async Task L1_activation_is_refused_and_nothing_is_cached()
+        public async Task Activation_is_refused_and_nothing_is_cached()
         {
             using var site = new Site();
             using var tmp = new TempFolder();
@@ -50,7 +50,7 @@ namespace GarveVel.Tests
         }
 
         [Fact]
-        public async Task L2_a_cached_licence_is_validated_and_refused()
+        public async Task A_cached_licence_is_validated_and_refused()
         {
             using var site = new Site();
             using var tmp = new TempFolder();
@@ -61,7 +61,7 @@ namespace GarveVel.Tests
         }
 
         [Fact]
-        public async Task L3_deactivation_is_refused_and_the_cache_stays()
+        public async Task Deactivation_is_refused_and_the_cache_stays()
         {
             using var site = new Site();
             using var tmp = new TempFolder();
@@ -78,7 +78,7 @@ namespace GarveVel.Tests
         }
 
         [Fact]
-        public void C4_the_viewer_opens_a_drawing_and_a_pair()
+        public void The_viewer_opens_a_drawing_and_a_pair()
         {
             using var tmp = new TempFolder();
             string log = tmp.File("viewer.log");
