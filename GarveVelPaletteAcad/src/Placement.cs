@@ -58,8 +58,8 @@ namespace GarveVel.Palette.Acad
             if (doc == null) return;
             string locale = PaletteApp.Locale;
             Editor ed = doc.Editor;
-            // Counts rotation steps; PlaceOne writes the jig's final step
-            // back so the next repeat starts at the same angle.
+            // Counts rotation steps; PlaceOne writes the jig's final step back so the next repeat
+            // starts at the same angle.
             int step = 0; // the rotation carries over to the next placement
 
             try
